@@ -10,6 +10,7 @@ using KhaneyeMan.Utils;
 using M2Mqtt;
 using M2Mqtt.Messages;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -185,6 +186,15 @@ namespace KhaneyeMan
 
         private void StartApp()
         {
+            TopicId = "u" + Application.Current.Properties["strUid"].ToString();
+            TopicTxCommand = TopicId + "/in";
+            TopicList = new string[2] { TopicId + "/screenshot", TopicId + "/out" };
+
+            strCallNumber = Application.Current.Properties["strCallNumber"].ToString();
+            ServerNameMq = Application.Current.Properties["strMqttAddress"].ToString();
+            UsernameMq = "u" + Application.Current.Properties["strUid"].ToString();
+            PasswordMq = Application.Current.Properties["strMqttPass"].ToString();
+
             if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
             {
                 Image image = new Image();
@@ -212,15 +222,6 @@ namespace KhaneyeMan
                 catch { }
 
                 btConnectionType.IconImageSource = image.Source;
-
-                TopicId = "u" + Application.Current.Properties["strUid"].ToString();
-                TopicTxCommand = TopicId + "/in";
-                TopicList = new string[2] { TopicId + "/screenshot", TopicId + "/out" };
-
-                strCallNumber = Application.Current.Properties["strCallNumber"].ToString();
-                ServerNameMq = Application.Current.Properties["strMqttAddress"].ToString();
-                UsernameMq = "u" + Application.Current.Properties["strUid"].ToString();
-                PasswordMq = Application.Current.Properties["strMqttPass"].ToString();
             }
 
             Toast.MakeText(Android.App.Application.Context, "پیکربندی انجام شد", ToastLength.Short).Show();
@@ -362,6 +363,14 @@ namespace KhaneyeMan
                         {
                             strTemp = str[2];
                             strHum = str[3];
+                            if (double.TryParse(FaNumToEn(strTemp), NumberStyles.Float, CultureInfo.InvariantCulture, out double temp) &&
+                                double.TryParse(FaNumToEn(strHum), NumberStyles.Float, CultureInfo.InvariantCulture, out double hum))
+                            {
+                                var point = new TempHumPoint { Time = DateTime.Now, Temp = temp, Hum = hum };
+                                SensorDatabase.Instance.Insert(new TempHumEntity { Time = point.Time, Temp = temp, Hum = hum });
+                                SensorHistory.Data.Add(point);
+                                SensorDatabase.Instance.CleanupOld(7);
+                            }
                         }
 
 

@@ -7,6 +7,7 @@ using Java.Lang;
 using Android.Telephony;
 using Android.Provider;
 using Android;
+using SmsMessage = Android.Telephony.SmsMessage;
 
 namespace KhaneyeMan.Droid.Receivers
 {

@@ -1,0 +1,7 @@
+namespace KhaneyeMan.Interfaces
+{
+    public interface ISendSms
+    {
+        void Send(string number, string text);
+    }
+}

@@ -1,0 +1,9 @@
+namespace KhaneyeMan.Services
+{
+    public interface IForegroundService
+    {
+        void StartMyForegroundService();
+        void StopMyForegroundService();
+        bool IsForeGroundServiceRunning();
+    }
+}
