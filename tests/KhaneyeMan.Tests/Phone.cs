@@ -7,10 +7,8 @@ using System.Text;
 using System.Threading;
 using Android.App;
 using Android.Telephony;
-using KhaneyeMan.Data;
 using KhaneyeMan.Data.Database;
 using KhaneyeMan.Droid;
-using KhaneyeMan.Events;
 using Xamarin.Forms;
 using Xunit;
 
@@ -60,14 +58,18 @@ namespace KhaneyeMan.Tests
             Start();
         }
 
+        /// <summary>The app's process ends: its static state is gone with it.</summary>
         static void Exit()
         {
             ActivityThread.Exit();
-            foreach (var field in typeof(GlobalEvents).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-                field.SetValue(null, null);
-            MainPage.MqClient = null;
-            MainPage.LastMqttMessageTime = DateTime.MinValue;
-            SensorHistory.Data.Clear();
+            var types = new[] { typeof(App), typeof(MainActivity) }.SelectMany(t => t.Assembly.GetTypes()).Where(t => !t.IsGenericTypeDefinition);
+            foreach (var type in types)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                        field.SetValue(null, null);
+                type.TypeInitializer?.Invoke(null, null);
+            }
         }
 
         static void Start()
