@@ -44,7 +44,7 @@ namespace KhaneyeMan.Tests
         /// <summary>A first start after the app's data is cleared.</summary>
         public static void Install()
         {
-            Exit();
+            Kill();
             Directory.CreateDirectory(dataFolder);
             File.Delete(Path.Combine(dataFolder, "PropertyStore.forms"));
             SensorDatabase.Instance.CleanupOld(-1);
@@ -54,12 +54,12 @@ namespace KhaneyeMan.Tests
         /// <summary>The app's process ends and the launcher starts it again.</summary>
         public static void Restart()
         {
-            Exit();
+            Kill();
             Start();
         }
 
         /// <summary>The app's process ends: its static state is gone with it.</summary>
-        static void Exit()
+        public static void Kill()
         {
             ActivityThread.Exit();
             var types = new[] { typeof(App), typeof(MainActivity) }.SelectMany(t => t.Assembly.GetTypes()).Where(t => !t.IsGenericTypeDefinition);
@@ -112,6 +112,9 @@ namespace KhaneyeMan.Tests
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                 tap.SendTapped(view);
         });
+
+        public static Element[] Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child)).ToArray();
 
         public static T OnMain<T>(Func<T> read)
         {

@@ -19,9 +19,6 @@ namespace KhaneyeMan.Tests
                 .Select(card => Descendants(card).OfType<Label>().First().Text + ":" + Descendants(card).OfType<Button>().Count())
                 .ToArray());
 
-        static Element[] Descendants(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child)).ToArray();
-
         public static void AssertStateShown()
         {
             Assert.Equal(new[] { "کلید:1", "لامپ:2", "پرده:2", "ریموت:2", "حسگر:2", "سیم:2", "کولر:5" }, Cards(Tab<Page1>()));
