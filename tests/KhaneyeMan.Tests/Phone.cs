@@ -33,6 +33,7 @@ namespace KhaneyeMan.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             Console.SetIn(new InputReader());
             Console.SetOut(new Recorder());
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(dataFolder, true);
         }
 
         public static MainPage Main => (MainPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).RootPage;
