@@ -34,15 +34,13 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        Sticky = 1,
-        NotSticky = 2
+        Sticky = 1
     }
 
     [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
+        Redelivery = 1
     }
 
     public abstract class Service : Context
@@ -108,7 +106,6 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        Low = 2,
         Default = 3
     }
 

@@ -6,8 +6,6 @@ namespace Java.Lang
     {
         readonly object value;
 
-        public Object() { }
-
         Object(object value) { this.value = value; }
 
         public static implicit operator Object(byte[] value) => new Object(value);
