@@ -75,8 +75,7 @@ namespace KhaneyeMan.Tests
 
         static void Start()
         {
-            lock (printed)
-                printed.Clear();
+            ClearPrinted();
             ActivityThread.Launch(typeof(MainActivity).Assembly);
             WaitPrinted("Page: صفحه اصلی");
         }
@@ -85,11 +84,17 @@ namespace KhaneyeMan.Tests
         public static void Configure(string password = "secret")
         {
             Install();
+            RequestSettings();
+            Sms(PanelNumber, "پنل_۲۰_12345678_127,0,0,1_" + password);
+            WaitPrinted("Toast: پیکربندی انجام شد");
+        }
+
+        /// <summary>On the first start's ConfigPage: the panel's number, then its button, which asks the panel by SMS.</summary>
+        public static void RequestSettings()
+        {
             OnMain(() => ((ConfigPage)Modal).FindByName<Entry>("tbCallNumber").Text = PanelNumber);
             Tap(Modal.FindByName<Button>("btSaveAndConfige"));
             WaitPrinted("SMS to " + PanelNumber + ": کد=۹");
-            Sms(PanelNumber, "پنل_۲۰_12345678_127,0,0,1_" + password);
-            WaitPrinted("Toast: پیکربندی انجام شد");
         }
 
         public static void Sms(string sender, string text) => SmsMessage.Receive(sender, text);

@@ -44,9 +44,7 @@ namespace KhaneyeMan.Tests
         public void ConfigurationSmsIsTakenOnlyFromThePanelNumber()
         {
             Install();
-            OnMain(() => ((ConfigPage)Modal).FindByName<Entry>("tbCallNumber").Text = PanelNumber);
-            Tap(Modal.FindByName<Button>("btSaveAndConfige"));
-            WaitPrinted("SMS to " + PanelNumber + ": کد=۹");
+            RequestSettings();
 
             Sms("+989120000000", "پنل_۲۰_87654321_10,0,0,9_other");
             Settle();

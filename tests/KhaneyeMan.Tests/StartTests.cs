@@ -37,10 +37,8 @@ namespace KhaneyeMan.Tests
         public void RequestingSettingsSendsTheSmsAndCountsTwentySeconds()
         {
             Install();
-            OnMain(() => Field("tbCallNumber").Text = PanelNumber);
-            Tap(RequestButton);
+            RequestSettings();
 
-            WaitPrinted("SMS to " + PanelNumber + ": کد=۹");
             var texts = new List<string>();
             WaitFor(() =>
             {

@@ -101,14 +101,14 @@ namespace Xamarin.Forms
         /// <summary>The display's frames: about 60 a second while an animation runs.</summary>
         class AndroidTicker : Ticker
         {
-            int frames;
+            int run;
 
             protected override void EnableTimer()
             {
-                var current = ++frames;
+                var current = ++run;
                 ActivityThread.Post(async () =>
                 {
-                    while (current == frames)
+                    while (current == run)
                     {
                         SendSignals();
                         await Task.Delay(16);
@@ -116,7 +116,7 @@ namespace Xamarin.Forms
                 });
             }
 
-            protected override void DisableTimer() => frames++;
+            protected override void DisableTimer() => run++;
         }
 
         /// <summary>A phone screen of 1080 x 2340 pixels at 2.75 pixels a unit.</summary>
