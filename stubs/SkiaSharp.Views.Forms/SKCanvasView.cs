@@ -1,7 +1,7 @@
 // Stand-in for the SkiaSharp.Views.Forms package, which no registry here serves. SKCanvasView
 // paints through the real SkiaSharp on a raster surface of the view's size in pixels: its laid-out
-// size, else its size requests, a width left open being the phone screen's. The renderer's part,
-// a touch on the view, is SendTouch.
+// size, else its size requests, a width left open being the phone screen's. The renderer's part is
+// a touch on the view, SendTouch, and what the screen shows, LastPainting.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -18,6 +18,9 @@ namespace SkiaSharp.Views.Forms
 
         public SKSize CanvasSize { get; private set; }
 
+        /// <summary>What the view's last painting left on its surface; null before it is painted.</summary>
+        public SKImage LastPainting { get; private set; }
+
         public void InvalidateSurface()
         {
             var width = Width > 0 ? Width : WidthRequest > 0 ? WidthRequest : Device.Info.ScaledScreenSize.Width;
@@ -27,7 +30,11 @@ namespace SkiaSharp.Views.Forms
             if (info.Width <= 0 || info.Height <= 0)
                 return;
             using (var surface = SKSurface.Create(info))
+            {
                 PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
+                LastPainting?.Dispose();
+                LastPainting = surface.Snapshot();
+            }
         }
 
         /// <summary>The renderer's part: a finger touches the view at a location in pixels.</summary>

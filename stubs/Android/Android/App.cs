@@ -160,8 +160,8 @@ namespace Android.App
 
     /// <summary>
     /// The phone's main thread. Launch starts the app's MainLauncher activity on it; each line of
-    /// standard input is the user's answer to the next alert, or "sms NUMBER TEXT", an SMS that
-    /// arrives from NUMBER.
+    /// standard input is the user's answer to the next alert, "sms NUMBER TEXT", an SMS that
+    /// arrives from NUMBER, or a touch on the screen (Screen).
     /// </summary>
     public static class ActivityThread
     {
@@ -177,7 +177,6 @@ namespace Android.App
         static ActivityThread()
         {
             main.Start();
-            new Thread(ReadInput) { IsBackground = true }.Start();
         }
 
         public static bool IsMainThread => Thread.CurrentThread == main;
@@ -206,11 +205,15 @@ namespace Android.App
         /// <summary>Starts the activity of the app that is marked MainLauncher, as the launcher does.</summary>
         public static void Launch(Assembly application)
         {
+            // The user's input reaches the app from its first start on, after what the start posts.
+            var first = app == null;
             app = application;
             // The app's data folder, which Android makes when it installs the app.
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Application.Context.StartActivity(new Intent(Application.Context, launcher));
+            if (first)
+                new Thread(ReadInput) { IsBackground = true }.Start();
         }
 
         /// <summary>The app's process ends: its services are destroyed and its activities are gone.</summary>
@@ -282,7 +285,7 @@ namespace Android.App
                 var sms = line.Split(' ', 3);
                 if (sms.Length == 3 && sms[0] == "sms")
                     Telephony.SmsMessage.Receive(sms[1], sms[2]);
-                else
+                else if (!Xamarin.Forms.Platform.Android.Screen.Input(line))
                     answers.Add(line.Trim());
             }
             answers.CompleteAdding();
