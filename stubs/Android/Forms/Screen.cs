@@ -2,7 +2,8 @@
 // standard input instead, and it is done on the page in front with Forms' own calls, as the
 // renderers would. "type NAME TEXT" is the keyboard in the Entry named NAME, "tap TARGET" a finger
 // on an element, a button, a toolbar item or a tab, "back" the back button, and "screen" prints
-// what the page shows and writes each canvas's last painting as a PNG in the app's data folder.
+// what the page shows and writes each canvas's last painting as <its x:Name>.png in the app's
+// data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +39,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The page in front; on a TabbedPage, its selected tab and then the TabbedPage itself.</summary>
         static Page[] Front()
         {
-            var page = Top is NavigationPage navigation ? navigation.CurrentPage : Top;
+            var page = Top;
+            if (page is NavigationPage navigation)
+                page = navigation.CurrentPage;
             return page is TabbedPage tabs ? new[] { tabs.CurrentPage, tabs } : new[] { page };
         }
 
@@ -48,16 +51,17 @@ namespace Xamarin.Forms.Platform.Android
         static object Find(Page[] pages, string name) =>
             pages.Select(page => Internals.NameScope.GetNameScope(page)?.FindByName(name)).FirstOrDefault(element => element != null);
 
-        static void Unknown(string target) => Console.WriteLine("Screen: no " + target + " on " + Title(Front()));
+        static void Unknown(string target, Page[] pages) => Console.WriteLine("Screen: no " + target + " on " + Title(pages));
 
         static string Title(Page[] pages) => string.Join(" / ", pages.Reverse().Select(page => page.Title ?? page.GetType().Name));
 
         static void Type(string argument)
         {
             var words = argument.Split(' ', 2);
-            if (!(Find(Front(), words[0]) is Entry entry))
+            var pages = Front();
+            if (!(Find(pages, words[0]) is Entry entry))
             {
-                Unknown(words[0]);
+                Unknown(words[0], pages);
                 return;
             }
             var text = words.Length > 1 ? words[1] : "";
@@ -91,7 +95,7 @@ namespace Xamarin.Forms.Platform.Android
                         tap.SendTapped(view);
                     break;
                 case null:
-                    Unknown(target);
+                    Unknown(target, pages);
                     break;
             }
         }
@@ -108,7 +112,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             var pages = Front();
             Console.WriteLine("Screen: " + Title(pages));
-            var canvases = 0;
             foreach (var element in Descendants(pages[0]))
             {
                 switch (element)
@@ -126,7 +129,7 @@ namespace Xamarin.Forms.Platform.Android
                         Console.WriteLine("  Image: " + Source(image.Source));
                         break;
                     case SKCanvasView canvas when canvas.LastPainting != null:
-                        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), (canvas.StyleId ?? "canvas" + ++canvases) + ".png");
+                        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), canvas.StyleId + ".png");
                         using (var png = canvas.LastPainting.Encode(SKEncodedImageFormat.Png, 100))
                         using (var file = File.Create(path))
                             png.SaveTo(file);
