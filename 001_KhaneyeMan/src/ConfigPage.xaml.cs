@@ -12,6 +12,9 @@ namespace KhaneyeMan
    [XamlCompilation(XamlCompilationOptions.Compile)]
    public partial class ConfigPage : ContentPage
     {
+        // Numbers the countdowns, so that a later click stops the one an earlier click started.
+        int countdowns;
+
         public ConfigPage()
         {
             InitializeComponent();
@@ -32,13 +35,15 @@ namespace KhaneyeMan
             try
             {
                 DependencyService.Get<ISendSms>().Send(tbCallNumber.Text, "کد=۹");
-                // Resetting SmsWait here restarts the count even if an earlier timer is still
-                // running, since both share this static field.
+                // Resetting SmsWait here restarts the count; an earlier timer of this page stops
+                // at its next tick.
                 MainPage.SmsWait = 0;
                 btSaveAndConfige.IsEnabled = false;
                 // The timer ticks once a second on the UI thread; Timer1_Event returning false
-                // stops it, so each click starts a fresh 20-tick countdown.
-                Device.StartTimer(TimeSpan.FromMilliseconds(1000), Timer1_Event);
+                // stops it, and so does a later click, so each click starts a fresh 20-tick
+                // countdown.
+                int countdown = ++countdowns;
+                Device.StartTimer(TimeSpan.FromMilliseconds(1000), () => countdown == countdowns && Timer1_Event());
 
 
 

@@ -136,7 +136,7 @@ namespace KhaneyeMan
             }
             else
             {
-                if (IsMD5(Hash(Application.Current.Properties["strUid"].ToString())))
+                if (ConfigPage.IsUidVelrono(Application.Current.Properties["strUid"].ToString()))
                 {
                     StartApp();
                 }
@@ -151,6 +151,8 @@ namespace KhaneyeMan
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // OnAppearing runs again after each modal page closes; one subscription is enough.
+            MessagingCenter.Unsubscribe<object, int>(this, "GoToTab");
             MessagingCenter.Subscribe<object, int>(this, "GoToTab", (sender, index) =>
             {
                 if (index >= 0 && index < Children.Count)
@@ -394,7 +396,7 @@ namespace KhaneyeMan
 
                         if (str[1] == "۲۰" || str[1] == "20")
                         {
-                            if (IsMD5(Hash(str[2])))
+                            if (ConfigPage.IsUidVelrono(str[2]))
                             {
                                 Application.Current.Properties["strUid"] = str[2];
                                 Application.Current.Properties["strMqttAddress"] = str[3].Replace(',', '.');

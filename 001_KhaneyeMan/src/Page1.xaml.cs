@@ -391,6 +391,11 @@ namespace KhaneyeMan
         {
             Button button = (Button)sender;
             var strButtonInfo = button.ClassId.Split(',');
+            // As in BtOnOFF, SMS asks first, so declining leaves Status unchanged.
+            if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
+            {
+                if (!await this.DisplayAlert("هشدار هزینه پیامک", "برای تغییر وضعیت " + MainPage.dec1[int.Parse(strButtonInfo[1])].Title + " مطمعن هستید؟", "بله", "خیر")) return;
+            }
             if (strButtonInfo[0] == "Dec433Enable")
             {
                 MainPage.dec1[int.Parse(strButtonInfo[1])].Status = "۱";
@@ -401,7 +406,6 @@ namespace KhaneyeMan
             }
             if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
             {
-                if (!await this.DisplayAlert("هشدار هزینه پیامک", "برای تغییر وضعیت " + MainPage.dec1[int.Parse(strButtonInfo[1])].Title + " مطمعن هستید؟", "بله", "خیر")) return;
                 try
                 {
                     DependencyService.Get<ISendSms>().Send(MainPage.strCallNumber, MainPage.dec1[int.Parse(strButtonInfo[1])].Title + "=" + MainPage.dec1[int.Parse(strButtonInfo[1])].Status);

@@ -130,11 +130,10 @@ namespace KhaneyeMan
             byte ExecuteCommnad = byte.Parse(FaNumToEn(MainPage.scn1[int.Parse(strButtonInfo[1])].Status));
             if (strButtonInfo[0] == "ScnEnable")
             {
-                // XOR with 1 flips 0 to 1 and 1 to 0; the new value is written back before
-                // sending, so it stays flipped even if the user then cancels the cost prompt or
-                // the send fails.
+                // XOR with 1 flips 0 to 1 and 1 to 0; the new value is written back only once the
+                // command has gone out, so cancelling the cost prompt or a failed send keeps the
+                // old one.
                 ExecuteCommnad ^= 1;
-                MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
             }
 
             if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
@@ -150,7 +149,8 @@ namespace KhaneyeMan
                     // The command is the scenario title, "=", and the new status rewritten in
                     // Persian digits, for example a title followed by "=۱" to turn it on.
                     DependencyService.Get<Interfaces.ISendSms>().Send(MainPage.strCallNumber, MainPage.scn1[int.Parse(strButtonInfo[1])].Title
-                                                                            + "=" + EnNumToFa(MainPage.scn1[int.Parse(strButtonInfo[1])].Status));
+                                                                            + "=" + EnNumToFa(ExecuteCommnad.ToString()));
+                    MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
                 }
                 catch (Exception fsE)
                 {
@@ -165,12 +165,13 @@ namespace KhaneyeMan
                 try
                 {
                     // Publishing only happens on a live broker connection; otherwise a short toast
-                    // tells the user, and the flipped status is not reverted.
+                    // tells the user, and the status is left as it was.
                     if (MainPage.MqClient.IsConnected)
                     {
                         MainPage.MqClient.Publish(MainPage.TopicTxCommand, Encoding.UTF8.GetBytes(MainPage.scn1[int.Parse(strButtonInfo[1])].Title
-                                                                                + "=" + EnNumToFa(MainPage.scn1[int.Parse(strButtonInfo[1])].Status)),
+                                                                                + "=" + EnNumToFa(ExecuteCommnad.ToString())),
                                                                                 MainPage.QosMe, MainPage.RetainMe);
+                        MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
                     }
                     else
                         Android.Widget.Toast.MakeText(Android.App.Application.Context, "ارتباط با سرور مقدور نمیباشد", Android.Widget.ToastLength.Short).Show();

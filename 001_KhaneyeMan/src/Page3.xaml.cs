@@ -23,9 +23,9 @@ namespace KhaneyeMan
                 // until an image event arrives.
                 if (MainPage.stream.Length > 0)
                 {
-                    // The factory returns the shared stream itself, so the image reads from
-                    // wherever that stream's position currently stands.
-                    imgIphon.Source = ImageSource.FromStream(() => MainPage.stream);
+                    // The factory returns a copy of the shared stream's bytes, so each load reads
+                    // the whole picture, and disposing the copy leaves the shared stream intact.
+                    imgIphon.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(((System.IO.MemoryStream)MainPage.stream).ToArray()));
                 }
             }
             catch (Exception)
@@ -41,7 +41,7 @@ namespace KhaneyeMan
             {
                 if (MainPage.stream.Length > 0)
                 {
-                    imgIphon.Source = ImageSource.FromStream(() => MainPage.stream);
+                    imgIphon.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(((System.IO.MemoryStream)MainPage.stream).ToArray()));
                 }
             }
             catch (Exception)

@@ -92,7 +92,7 @@ namespace KhaneyeMan
                     return 10080;
 
                 case ChartRange.Month:
-                    return 1000;
+                    return 43200;
 
                 default:
                     return 300;
@@ -233,7 +233,7 @@ namespace KhaneyeMan
             float width,
             float height)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = SKColors.LightGray.WithAlpha(70),
                 StrokeWidth = 1
@@ -263,7 +263,7 @@ namespace KhaneyeMan
             float max,
             SKColor color)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = color,
                 StrokeWidth = 6,
@@ -271,7 +271,7 @@ namespace KhaneyeMan
                 Style = SKPaintStyle.Stroke
             };
 
-            var path = new SKPath();
+            using var path = new SKPath();
 
             for (int i = 0; i < values.Count; i++)
             {
@@ -303,7 +303,7 @@ namespace KhaneyeMan
             float max,
             string unit)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = SKColors.DarkGreen,
                 TextSize = 26,
@@ -329,7 +329,7 @@ namespace KhaneyeMan
     float width,
     float height)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = SKColors.Gray,
                 TextSize = 22,
@@ -389,17 +389,19 @@ namespace KhaneyeMan
                 height -
                 ((values[index] - min) / (max - min) * height);
 
+            using var dot = new SKPaint
+            {
+                Color = SKColors.Black,
+                IsAntialias = true
+            };
+
             canvas.DrawCircle(
                 x,
                 y,
                 8,
-                new SKPaint
-                {
-                    Color = SKColors.Black,
-                    IsAntialias = true
-                });
+                dot);
 
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = SKColors.Black,
                 TextSize = 24,

@@ -87,7 +87,7 @@ namespace KhaneyeMan.Tests
         public void HourRangeDrawsTheLastSixtyReadings()
         {
             Configure();
-            Readings(Enumerable.Repeat(30.0, 40).Append(20).Concat(Enumerable.Repeat(25.0, 59)).ToArray());
+            Readings(Enumerable.Repeat(20.0, 942).Prepend(30).Concat(Enumerable.Repeat(25.0, 59)).ToArray());
             var chart = OpenChart("lbTemp");
             var canvas = Canvas(chart, "TempCanvas");
 
@@ -97,6 +97,9 @@ namespace KhaneyeMan.Tests
             var hour = Painted(canvas, () => Range(chart, "1h"));
             Assert.False(Near(hour, Left, Top, SKColors.Red));
             Assert.True(Near(hour, Left, Bottom, SKColors.Red));
+
+            var month = Painted(canvas, () => Range(chart, "30d"));
+            Assert.True(Near(month, Left, Top, SKColors.Red));
         }
 
         [Fact]

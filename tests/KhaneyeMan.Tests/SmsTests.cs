@@ -40,6 +40,16 @@ namespace KhaneyeMan.Tests
             Assert.Equal(answers.Length, Printed.Split("Alert: ").Length - 1);
         }
 
+        static void Declines(Func<Button> button)
+        {
+            ClearPrinted();
+            Answer("n");
+            Tap(OnMain(button));
+            WaitPrinted("Alert: ");
+            Settle();
+            Assert.DoesNotContain("SMS to", Printed);
+        }
+
         [Fact]
         public void ConfigurationSmsIsTakenOnlyFromThePanelNumber()
         {
@@ -86,12 +96,7 @@ namespace KhaneyeMan.Tests
             WaitPrinted("Toast: فرمان اجرا شد");
             Restart();
 
-            ClearPrinted();
-            Answer("n");
-            Tap(MainPage.devices1[0].btOn1);
-            WaitPrinted("Alert: ");
-            Settle();
-            Assert.DoesNotContain("SMS to", Printed);
+            Declines(() => MainPage.devices1[0].btOn1);
 
             Sends("کلید=۰", () => MainPage.devices1[0].btOn1, "y");
             Sends("لامپ=۱", () => MainPage.devices1[1].btOn2, "y");
@@ -138,6 +143,7 @@ namespace KhaneyeMan.Tests
             Sends("پرده=۱", () => MainPage.devices1[2].btOn1, "y");
             Sends("پرده=۲", () => MainPage.devices1[2].btOn2, "y");
             Sends("پرده=۰", () => MainPage.devices1[2].btOn2, "y");
+            Declines(() => MainPage.scn1[0].btEnable);
             Sends("سناریو=۱", () => MainPage.scn1[0].btEnable, "y");
             Sends("سناریو=۰", () => MainPage.scn1[0].btEnable, "y");
         }

@@ -31,6 +31,9 @@ namespace KhaneyeMan.Tests
             Assert.True(RequestButton.IsEnabled);
             OnMain(() => Field("tbCallNumber").Text = "09121234567");
             Assert.False(RequestButton.IsEnabled);
+
+            Restart();
+            Assert.IsType<ConfigPage>(Modal);
         }
 
         [Fact]
