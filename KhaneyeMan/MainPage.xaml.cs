@@ -199,31 +199,26 @@ namespace KhaneyeMan
 
             if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
             {
-                Image image = new Image();
-                image.Source = "sms.png";
-                btConnectionType.IconImageSource = image.Source;
+                btConnectionType.IconImageSource = "sms.png";
             }
             else
             {
-                Image image = new Image();
-                image.Source = "mqttnoconnect.png";
-                btConnectionType.IconImageSource = image.Source;
+                ImageSource icon = "mqttnoconnect.png";
+                btConnectionType.IconImageSource = icon;
                 try
                 {
                     if (MqClient.IsConnected)
                     {
-                        image = new Image();
-                        image.Source = "mqttconnect.png";
+                        icon = "mqttconnect.png";
                     }
                     else
                     {
-                        image = new Image();
-                        image.Source = "mqttnoconnect.png";
+                        icon = "mqttnoconnect.png";
                     }
                 }
                 catch { }
 
-                btConnectionType.IconImageSource = image.Source;
+                btConnectionType.IconImageSource = icon;
             }
 
             Toast.MakeText(Android.App.Application.Context, "پیکربندی انجام شد", ToastLength.Short).Show();
@@ -300,23 +295,21 @@ namespace KhaneyeMan
         {
             if (Application.Current.Properties["strConnectionType"].ToString() == "Mqtt")
             {
-                Image image = new Image();
+                ImageSource icon = null;
                 try
                 {
                     if (MqClient.IsConnected)
                     {
-                        image = new Image();
-                        image.Source = "mqttconnect.png";
+                        icon = "mqttconnect.png";
                     }
                     else
                     {
-                        image = new Image();
-                        image.Source = "mqttnoconnect.png";
+                        icon = "mqttnoconnect.png";
                     }
                 }
                 catch { }
 
-                btConnectionType.IconImageSource = image.Source;
+                btConnectionType.IconImageSource = icon;
             }
 
         }
@@ -609,8 +602,7 @@ namespace KhaneyeMan
 
         public static string FaNumToEn(string StrFaNum)
         {
-            string StrRet = "";
-            StrRet=StrFaNum.Replace("۰","0");
+            string StrRet = StrFaNum.Replace("۰", "0");
             StrRet = StrRet.Replace("۱", "1");
             StrRet = StrRet.Replace("۲", "2");
             StrRet = StrRet.Replace("۳", "3");

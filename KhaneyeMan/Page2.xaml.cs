@@ -79,10 +79,9 @@ namespace KhaneyeMan
                         grdBt.RowDefinitions.Add(new RowDefinition { Height = 140 });
                         grdBt.ColumnDefinitions.Add(new ColumnDefinition { Width = 105 });
 
-                        Scenarios scn = MainPage.scn1[i];
                         // A new button replaces the scenario's previous one on each rebuild, and
                         // the click handler is attached to this fresh instance.
-                        scn.btEnable = new Button
+                        MainPage.scn1[i].btEnable = new Button
                         {
                             ImageSource = "scnTab.png",
                             BackgroundColor = Color.FromHex("#e0e0e0"),
@@ -152,9 +151,8 @@ namespace KhaneyeMan
                                                                             + "=" + EnNumToFa(ExecuteCommnad.ToString()));
                     MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
                 }
-                catch (Exception fsE)
+                catch (Exception)
                 {
-                    _ = fsE;
                     // A failed send is treated as a permission problem; permission is requested
                     // but the message is not resent.
                     await Utils.PermissionUtils.CheckPermissions<Permissions.Sms>();

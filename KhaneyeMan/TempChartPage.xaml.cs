@@ -45,8 +45,6 @@ namespace KhaneyeMan
         {
             base.OnAppearing();
 
-            var count = SensorHistory.Data.Count;
-
             RefreshCharts();
         }
 

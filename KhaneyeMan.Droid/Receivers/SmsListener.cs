@@ -35,7 +35,7 @@ namespace KhaneyeMan.Droid.Receivers
                     {
                         // API 19 added GetMessagesFromIntent; older versions must rebuild the
                         // messages from the raw "pdus" extra.
-                        if ((int)Build.VERSION.SdkInt >= 19)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                         {
                             var msgs = Telephony.Sms.Intents.GetMessagesFromIntent(intent);
                             var build = new StringBuilder();

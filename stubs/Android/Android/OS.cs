@@ -12,6 +12,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Kitkat = 19,
         Tiramisu = 33
     }
 
