@@ -126,13 +126,13 @@ namespace KhaneyeMan
 
             // The stored Status may hold Persian or Latin digits, so it is normalised to Latin
             // before byte.Parse; any non-digit text throws here before anything is sent.
-            byte ExecuteCommnad = byte.Parse(FaNumToEn(MainPage.scn1[int.Parse(strButtonInfo[1])].Status));
+            byte newStatus = byte.Parse(FaNumToEn(MainPage.scn1[int.Parse(strButtonInfo[1])].Status));
             if (strButtonInfo[0] == "ScnEnable")
             {
                 // XOR with 1 flips 0 to 1 and 1 to 0; the new value is written back only once the
                 // command has gone out, so cancelling the cost prompt or a failed send keeps the
                 // old one.
-                ExecuteCommnad ^= 1;
+                newStatus ^= 1;
             }
 
             if (Application.Current.Properties["strConnectionType"].ToString() == "Sms")
@@ -148,8 +148,8 @@ namespace KhaneyeMan
                     // The command is the scenario title, "=", and the new status rewritten in
                     // Persian digits, for example a title followed by "=۱" to turn it on.
                     DependencyService.Get<Interfaces.ISendSms>().Send(MainPage.strCallNumber, MainPage.scn1[int.Parse(strButtonInfo[1])].Title
-                                                                            + "=" + EnNumToFa(ExecuteCommnad.ToString()));
-                    MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
+                                                                            + "=" + EnNumToFa(newStatus.ToString()));
+                    MainPage.scn1[int.Parse(strButtonInfo[1])].Status = newStatus.ToString();
                 }
                 catch (Exception)
                 {
@@ -167,9 +167,9 @@ namespace KhaneyeMan
                     if (MainPage.MqClient.IsConnected)
                     {
                         MainPage.MqClient.Publish(MainPage.TopicTxCommand, Encoding.UTF8.GetBytes(MainPage.scn1[int.Parse(strButtonInfo[1])].Title
-                                                                                + "=" + EnNumToFa(ExecuteCommnad.ToString())),
+                                                                                + "=" + EnNumToFa(newStatus.ToString())),
                                                                                 MainPage.QosMe, MainPage.RetainMe);
-                        MainPage.scn1[int.Parse(strButtonInfo[1])].Status = ExecuteCommnad.ToString();
+                        MainPage.scn1[int.Parse(strButtonInfo[1])].Status = newStatus.ToString();
                     }
                     else
                         Android.Widget.Toast.MakeText(Android.App.Application.Context, "ارتباط با سرور مقدور نمیباشد", Android.Widget.ToastLength.Short).Show();
