@@ -3,7 +3,6 @@ using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using KhaneyeMan.Models;
 using KhaneyeMan.Events;
 using System.Diagnostics.Contracts;
 
